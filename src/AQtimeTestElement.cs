@@ -138,6 +138,15 @@ namespace AQtime.VSI.Tests
         }
 
         /// <summary>
+        /// Gets or sets the info about the selected profiler
+        /// </summary>
+        public ProfilerInfo AQtimeProfiler
+        {
+            get { return _profilerInfo; }
+            set { _profilerInfo = value; }
+        }
+
+        /// <summary>
         /// Gets or sets the AQtime project file
         /// </summary>
         [VisibleProperty]

@@ -21,9 +21,9 @@ namespace AQtime.VSI.Tests
 
 			// The list is filled once, before any test is loaded, so UpdateUI can select the
 			// test's profiler.
-			for (int i = 0; i < ProfilerTestConsts.Profilers.Length; ++i)
+			for (int i = 0; i < AQtimeTestConsts.Profilers.Length; ++i)
 			{
-				cbProfiler.Items.Add (ProfilerTestConsts.Profilers[i]);
+				cbProfiler.Items.Add (AQtimeTestConsts.Profilers[i]);
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace AQtime.VSI.Tests
 		{
 			get
 			{
-				return ProfilerTestConsts.StorageFileExtension;
+				return AQtimeTestConsts.StorageFileExtension;
 			}
 		}
 
@@ -87,7 +87,7 @@ namespace AQtime.VSI.Tests
 		{
 			get
 			{
-				return ProfilerTestConsts.StorageFilterName;
+				return AQtimeTestConsts.StorageFilterName;
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace AQtime.VSI.Tests
 		{
 			get
 			{
-				return ProfilerTestElement.GlobalTestType;
+				return ProfilerTestElement.AQtimeTestType;
 			}
 		}
 

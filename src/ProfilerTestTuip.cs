@@ -11,7 +11,7 @@ namespace AQtime.VSI.Tests
 	using Microsoft.VisualStudio.TestTools.Common;
 	using Microsoft.VisualStudio.TestTools.Vsip;
 
-	public class ProfilerTestTuip : BaseTuip, SProfilerTestService
+	public class ProfilerTestTuip : BaseTuip, SAQtimeTestService
 	{
 		#region Static Members
 		[SuppressMessage ("Microsoft.Security", "CA2104:DoNotDeclareReadOnlyMutableReferenceTypes")]
@@ -46,7 +46,7 @@ namespace AQtime.VSI.Tests
 			}
 
 
-			ToolWindowPane toolWindow = ProfilerTestPackage.Instance.FindToolWindow
+			ToolWindowPane toolWindow = AQtimeTestPackage.Instance.FindToolWindow
 				(typeof (ProfilerSummaryWindowHost), window, true);			
 
 			ProfilerSummaryWindowHost host = toolWindow as ProfilerSummaryWindowHost;

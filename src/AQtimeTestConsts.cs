@@ -6,7 +6,7 @@ namespace AQtime.VSI.Tests
 	/// <summary>
 	/// Definitions of constants for the TestTools extension.
 	/// </summary>
-	public class ProfilerTestConsts
+	public class AQtimeTestConsts
 	{
 		#region Constants
         /// <summary>
@@ -43,6 +43,11 @@ namespace AQtime.VSI.Tests
 			new ProfilerInfo ("Platform Compliance", typeof (PlatformComplianceTestAdapter)),
 			new ProfilerInfo ("Allocation Profiler", typeof (AllocationTestAdapter)),
 			new ProfilerInfo ("Resource Profiler",	typeof (ResourceTestAdapter)) };
+
+		/// <summary>
+		/// Names of the profilers, in the order of Profilers
+		/// </summary>
+		public static readonly string[] ProfilerNames = System.Array.ConvertAll (Profilers, profiler => profiler.ProfilerName);
 
 		#endregion
 	}
