@@ -52,6 +52,7 @@ namespace AQtime.VSI.Tests.Example
         /// </summary>
         public TuipEditorWindowPane OpenEditor(string file)
         {
+            file = TestFile(file);
             IVsEditorFactory factory = Package.EditorFactories.First(f => f.GetType() == Registration.EditorFactoryType);
             IntPtr view, data;
             string caption;
@@ -89,6 +90,16 @@ namespace AQtime.VSI.Tests.Example
             return keyword;
         }
 
+        /// <summary>
+        /// The full path of a file of the registered test type.
+        /// </summary>
+        private string TestFile(string file)
+        {
+            if (!Registration.Extensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase))
+                throw new ArgumentException("No test type is registered for the files of " + file + ".");
+            return Path.GetFullPath(file);
+        }
+
         private ITestElement LoadOrCreateTest(string file)
         {
             if (File.Exists(file))
@@ -104,7 +115,8 @@ namespace AQtime.VSI.Tests.Example
         /// </summary>
         public List<TestResult> Run(string file)
         {
-            RunContext context = new RunContext(Path.GetDirectoryName(Path.GetFullPath(file)));
+            file = TestFile(file);
+            RunContext context = new RunContext(Path.GetDirectoryName(file));
             foreach (ITestElement test in Tip.Load(file, null, null))
             {
                 ITestAdapter adapter = (ITestAdapter)Activator.CreateInstance(Type.GetType(test.Adapter, true));

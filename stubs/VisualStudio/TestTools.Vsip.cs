@@ -36,26 +36,26 @@ namespace Microsoft.VisualStudio.TestTools.Vsip
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RegisterTestTypeAttribute : Attribute
     {
-        public RegisterTestTypeAttribute(Type testElementType, Type tipType, Type editorFactoryType, int nameId,
-            string[] extensions, int[] iconIds, int descriptionId, int editorCaptionId)
+        public RegisterTestTypeAttribute(Type testElementType, Type tipType, Type editorFactoryType, int id,
+            string[] extensions, int[] iconIds, int nameId, int editorCaptionId)
         {
             TestElementType = testElementType;
             TipType = tipType;
             EditorFactoryType = editorFactoryType;
-            NameId = nameId;
+            Id = id;
             Extensions = extensions;
             IconIds = iconIds;
-            DescriptionId = descriptionId;
+            NameId = nameId;
             EditorCaptionId = editorCaptionId;
         }
 
         public Type TestElementType { get; private set; }
         public Type TipType { get; private set; }
         public Type EditorFactoryType { get; private set; }
-        public int NameId { get; private set; }
+        public int Id { get; private set; }
         public string[] Extensions { get; private set; }
         public int[] IconIds { get; private set; }
-        public int DescriptionId { get; private set; }
+        public int NameId { get; private set; }
         public int EditorCaptionId { get; private set; }
     }
 
