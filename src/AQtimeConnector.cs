@@ -110,8 +110,8 @@ namespace AQtime.VSI.Tests
         /// </summary>
         ~AQtimeConnector()
         {
-            // Dispose(bool) does the same work for either flag, so a connector that is never
-            // disposed calls Quit and releases its COM objects on the finalizer thread.
+            // Dispose(false) leaves the COM objects alone: Quit must come from the creating
+            // thread, and the runtime releases the wrappers itself.
             Dispose(false);
         }
 
@@ -119,7 +119,7 @@ namespace AQtime.VSI.Tests
         {
             // Sub-managers are released before Quit is called on the main manager. Each field is
             // nulled, so a second call skips it.
-            if (!disposed)
+            if (!disposed && disposing)
             {
                 if (integration != null)
                 {
@@ -139,6 +139,8 @@ namespace AQtime.VSI.Tests
                     comManager.Quit();
                     Marshal.ReleaseComObject(comManager);
                     comManager = null;
+                    // comManager is comServer's own wrapper, so it is released already.
+                    comServer = null;
                 }
                 if (comServer != null)
                 {
@@ -156,7 +158,7 @@ namespace AQtime.VSI.Tests
         public void Dispose()
         {
             Dispose(true);
-            // Keeps the finalizer from running the same release again.
+            // The finalizer has nothing left to do once the connector is disposed.
             GC.SuppressFinalize(this);
         }
 

@@ -16,6 +16,10 @@ namespace AQtime.VSI.Tests
         private IRunContext m_runContext;
         private Guid m_runId;
         /// <summary>
+        /// How long a test may run before it ends with an error: Visual Studio's default test timeout.
+        /// </summary>
+        private static readonly TimeSpan TestTimeout = TimeSpan.FromMinutes(30);
+        /// <summary>
         /// Bytes of the ASCII text "&lt;?xml:stylesheet"; index 5 is the ':' that gets replaced.
         /// </summary>
         private static readonly byte[] STYLESHEET_FIX = new byte[] {
@@ -211,17 +215,25 @@ namespace AQtime.VSI.Tests
 					// covers the whole scripted session.
 					if (testCompleteProjectPath != string.Empty)
 					{
-						Process testComplete = TestCompleteConnector.RunTestComplete(testCompleteProjectPath);
-						testComplete.WaitForExit();						
+						using (Process testComplete = TestCompleteConnector.RunTestComplete(testCompleteProjectPath))
+							testComplete.WaitForExit();						
 					}
 
-					// Both waits poll once a second with no time limit; if the profiler never
-					// stops or never writes both files the test never returns.
+					// Both waits poll once a second until the test has run for TestTimeout; if the
+					// profiler never stops or never writes both files the test ends with an error.
 					while (aqtime.Integration.ProfilingStarted)
+					{
+						if (testTimer.Elapsed > TestTimeout)
+							throw new ApplicationException("The profiler did not stop in time: " + profilerTest.Profiler);
 						Thread.Sleep(1000);
+					}
 
 					while (!File.Exists(summaryFile) || !File.Exists(resultFile))
+					{
+						if (testTimer.Elapsed > TestTimeout)
+							throw new ApplicationException("The profiler did not write the result files in time: " + profilerTest.Profiler);
 						Thread.Sleep(1000);
+					}
 
                     // The links are fixed before SetResults reads the files into the result, so
                     // the stored copies carry the fix.

@@ -19,6 +19,10 @@ namespace AQtime.VSI.Tests
 
 		private IRunContext runContext;
 		private Guid guidRunId;
+		/// <summary>
+		/// How long a test may run before it fails: Visual Studio's default test timeout.
+		/// </summary>
+		private static readonly TimeSpan TestTimeout = TimeSpan.FromMinutes (30);
 	
 		protected abstract void AnalyseProfilerResults (ProfilerTestResult result, string summaryFileName, string fullFileName);
 
@@ -100,20 +104,27 @@ namespace AQtime.VSI.Tests
 						
 						if (test.TestCompleteProject != String.Empty)
 						{
-							System.Diagnostics.Process procTC = TestCompleteConnector.RunTestComplete (test.TestCompleteProject);
-
 							// The UI-test project drives the profiled application, so its process
 							// must finish before profiling is awaited.
-							procTC.WaitForExit ();
+							using (System.Diagnostics.Process procTC = TestCompleteConnector.RunTestComplete (test.TestCompleteProject))
+								procTC.WaitForExit ();
 						}
 
 						// Polls once a second until profiling ends and then until both report
-						// files exist.
+						// files exist, as long as the test has run for less than TestTimeout.
 						while (connector.Integration.ProfilingStarted)
+						{
+							if (stopwatch.Elapsed > TestTimeout)
+								throw new System.ApplicationException ("The profiler did not stop in time: " + test.AQtimeProfiler);
 							System.Threading.Thread.Sleep (1000);
+						}
 
 						while (!File.Exists (summaryFile) || !File.Exists (resultFile))
+						{
+							if (stopwatch.Elapsed > TestTimeout)
+								throw new System.ApplicationException ("The profiler did not write the result files in time: " + test.AQtimeProfiler);
 							System.Threading.Thread.Sleep (1000);
+						}
 	
 						FixInvalidStylesheetLinks (summaryFile);
 						FixInvalidStylesheetLinks (resultFile);					
