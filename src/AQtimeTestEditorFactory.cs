@@ -27,11 +27,10 @@ namespace AQtime.VSI.Tests
 
 		protected override WindowPane CreateEditor(string monikerDocument)
 		{
-			AQtimeTestEditorControl AQtimeTestEditorControl = new AQtimeTestEditorControl(VSServiceProvider);
+			AQtimeTestEditorControl editorControl = new AQtimeTestEditorControl(VSServiceProvider);
 			// The pane is keyed by this factory's GUID, so changing the Guid attribute changes
 			// which editor the pane reports.
-			TuipEditorWindowPane TuipEditorWindowPane = new TuipEditorWindowPane(typeof(AQtimeTestEditorFactory).GUID, AQtimeTestEditorControl, VSServiceProvider);
-			return TuipEditorWindowPane;
+			return new TuipEditorWindowPane(typeof(AQtimeTestEditorFactory).GUID, editorControl, VSServiceProvider);
 		}
 	}
 }

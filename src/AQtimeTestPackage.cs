@@ -22,9 +22,9 @@ namespace AQtime.VSI.Tests
                       typeof(AQtimeTestEditorFactory),
                       100,
                       new string[] { ".aqtimetest" },
-                      new int[] { 104 },
-                      101,
-                      105)]
+                      new int[] { AQtimeTestConsts.TestIcon },
+                      AQtimeTestConsts.TestName,
+                      AQtimeTestConsts.TestEditorCaption)]
     [ProvideLoadKey("Professional", "8", "AQtime Test Type", "RalneRex", 500)]
     [ProvideServiceForTestType(typeof(ProfilerTestElement), typeof(SAQtimeTestService))]
     internal sealed class AQtimeTestPackage : Package 
@@ -77,7 +77,7 @@ namespace AQtime.VSI.Tests
             // The factory is registered only after base initialisation has run.
             AQtimeTestEditorFactory editorFactory = new AQtimeTestEditorFactory();
             // Register the editor factory
-            RegisterEditorFactory(editorFactory as IVsEditorFactory);
+            RegisterEditorFactory(editorFactory);
         }
 
         private object OnCreateService(IServiceContainer container, Type serviceType)
