@@ -40,13 +40,12 @@ namespace AQtime.VSI.Tests
         public AQtimeTestEditorControl(Microsoft.VisualStudio.OLE.Interop.IServiceProvider serviceProvider)
             : base(serviceProvider)
         {
-            // The combo box exists only after InitializeComponent. Only the first three profiler
-            // names are listed, the same three that ProfilerTestElement.Adapter maps to adapter
-            // types.
+            // The combo box exists only after InitializeComponent. The profiler names listed are
+            // the ones that ProfilerTestElement.Adapter maps to adapter types.
             InitializeComponent();
 
             // Fill the profilers list
-            for (int p = 0; p < 3; ++p)
+            for (int p = 0; p < AQtimeTestConsts.ProfilerNames.Length; ++p)
                 cbProfiler.Items.Add(AQtimeTestConsts.ProfilerNames[p]);
         }
 

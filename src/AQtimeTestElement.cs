@@ -311,8 +311,8 @@ namespace AQtime.VSI.Tests
             get
             {
                 // Index i of ProfilerNames pairs with ProfilersInformation.Adapters[i], so both
-                // must keep the same order. A name outside the first three yields null.
-                for (int i = 0; i < 3; ++i)
+                // must keep the same order. A name outside the list yields null.
+                for (int i = 0; i < AQtimeTestConsts.ProfilerNames.Length; ++i)
                     if (AQtimeTestConsts.ProfilerNames[i].Equals(_profilerInfo.ProfilerName))
                         return ProfilersInformation.Adapters[i].AssemblyQualifiedName;
                 return null;

@@ -1,5 +1,6 @@
 using System;
 
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.TestTools.Common;
@@ -66,8 +67,7 @@ namespace AQtime.VSI.Tests
 			userContext.AddAttribute (VSUSERCONTEXTATTRIBUTEUSAGE.VSUC_Usage_LookupF1, "keyword", "AQtime.AQtimeTest.Editor");
 			userContext.SetDirty (1);
 
-			// Zero is S_OK.
-			return 0;
+			return VSConstants.S_OK;
 		}
 
 
