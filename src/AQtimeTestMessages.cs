@@ -16,7 +16,7 @@ namespace AQtime.VSI.Tests
         /// Takes the exception type name, its message and its stack trace, in that order.
         /// </summary>
         public const string CantConnectToQtime_Exception = "Unable to start AQtime because of the {0} exception with message \"{1}\". Stack:\n{2}";
-        public const string TCProjectCheckFailied_Error = "\"{0}\" file is not a vaild TestComplete project (project suite) file.";
+        public const string TCProjectCheckFailed_Error = "\"{0}\" file is not a vaild TestComplete project (project suite) file.";
         public const string CantOpenProject_Error = "Unable to open AQtime project file \"{0}\"";
         public const string CantSelectProfiler_Error = "Cannot select the profiler: {0}.";
         public const string CantStartProfiling_Error = "Start of {0} profiler failed.";

@@ -104,7 +104,7 @@ namespace AQtime.VSI.Tests
         }
 
         /// validates TestComplete project by specified path
-        public static bool CheckTestCompleteProject(string ProjectFileName, ref int TestConpleteVersion)
+        public static bool CheckTestCompleteProject(string ProjectFileName, ref int TestCompleteVersion)
         {
             if (!File.Exists(ProjectFileName))
                 return false;
@@ -119,15 +119,15 @@ namespace AQtime.VSI.Tests
             }
             catch
             {
-                TestConpleteVersion = 3; // v <= 3
+                TestCompleteVersion = 3; // v <= 3
                 return true;
             }
             
         
-            if (IsProjectOptionsFile(doc, TestCompleteProjectSuiteSignature, ref TestConpleteVersion)) //v >= 4
+            if (IsProjectOptionsFile(doc, TestCompleteProjectSuiteSignature, ref TestCompleteVersion)) //v >= 4
                 return true;
             
-            if (IsProjectOptionsFile(doc, TestCompleteProjectSignature, ref TestConpleteVersion)) // v >= 7
+            if (IsProjectOptionsFile(doc, TestCompleteProjectSignature, ref TestCompleteVersion)) // v >= 7
                 return true;
                
             return false;
@@ -137,15 +137,15 @@ namespace AQtime.VSI.Tests
         /// starts TestComplete
         public static Process RunTestComplete(string ProjectFileName)
         {
-            int TestConpleteVersion = 0;
-            if (!CheckTestCompleteProject(ProjectFileName, ref TestConpleteVersion))
+            int TestCompleteVersion = 0;
+            if (!CheckTestCompleteProject(ProjectFileName, ref TestCompleteVersion))
                 throw new ApplicationException(string.Format("File {0} isn`t TestComplete project", ProjectFileName));
 
             string RegKey, RegKeyArgs, RootDir, BinaryPath;
 
             // Each version maps to its registry key, command-line switches and the value naming
             // its install folder; versions 6 and later use "Product Path".
-            switch (TestConpleteVersion)
+            switch (TestCompleteVersion)
             {
                 case 3: // 3.х
                     RegKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\FensaRex\TestComplete\3.0\Setup";
@@ -193,7 +193,7 @@ namespace AQtime.VSI.Tests
 
             // Version 3 keeps the executable in its root folder, later versions in a bin
             // subfolder.
-            if (3 == TestConpleteVersion)
+            if (3 == TestCompleteVersion)
                 BinaryPath = RootDir + @"\TestComplete.exe";
             else
                 BinaryPath = RootDir + @"\bin" + @"\TestComplete.exe";
