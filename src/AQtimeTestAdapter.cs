@@ -129,14 +129,14 @@ namespace AQtime.VSI.Tests
                         {
                             testCompleteProjectPath = Utils.MakeAbsolutePath(profilerTest.TestCompleteProject, Path.GetDirectoryName(profilerTest.Storage));
                         }
-                        catch (ArgumentException) { };
+                        catch (ArgumentException) { }
                         if (!String.IsNullOrEmpty(testAssemblyFolder))
                         {
                             try
                             {
                                 workCopyPath = Utils.MakeAbsolutePath(profilerTest.TestCompleteProject, testAssemblyFolder);
                             }
-                            catch (ArgumentException) { };
+                            catch (ArgumentException) { }
                         }
                     }
                     // The deployment copy is used only when the path beside the storage file does
@@ -158,7 +158,7 @@ namespace AQtime.VSI.Tests
 
                 // now we will check AQtime Project
                 string aqtimeProjectPath = profilerTest.AQtimeProject;
-                string workCopyAqProjectPath = null; ;
+                string workCopyAqProjectPath = null;
                 if (aqtimeProjectPath == null)
                     throw new ApplicationException("Path to AQtime project is not specified.");
 
@@ -171,14 +171,14 @@ namespace AQtime.VSI.Tests
                     {
                         aqtimeProjectPath = Utils.MakeAbsolutePath(profilerTest.AQtimeProject, Path.GetDirectoryName(profilerTest.Storage));
                     }
-                    catch (ArgumentException) { };
+                    catch (ArgumentException) { }
                     if (!String.IsNullOrEmpty(testAssemblyFolder))
                     {
                         try
                         {
                             workCopyAqProjectPath = Utils.MakeAbsolutePath(profilerTest.AQtimeProject, testAssemblyFolder);
                         }
-                        catch (ArgumentException) { };
+                        catch (ArgumentException) { }
                     }
                 }
                     
