@@ -58,7 +58,7 @@ namespace AQtime.VSI.Tests
             // The ProgID placeholder is filled with this assembly's major version, e.g. 7 for
             // version 7.x, so the installed server must register the matching ProgID.
             int majorVersion = new AssemblyName(Assembly.GetExecutingAssembly().FullName).Version.Major;
-            // This should return the appropriate ProgID based on environement when running in a Visual Studio add-on
+            // This should return the appropriate ProgID based on environment when running in a Visual Studio add-on
             Type comType = Type.GetTypeFromProgID(string.Format(AQtimeProgID, majorVersion));
             // GetTypeFromProgID returns null when the ProgID is not registered.
             if (comType == null)

@@ -9,7 +9,7 @@ using Microsoft.VisualStudio.TestTools.TestAdapter;
 
 namespace AQtime.VSI.Tests
 {
-    /// Derived adapters should anaylize profiler results
+    /// Derived adapters should analyze profiler results
     /// in case of failed results we also should write failed reasons
     abstract public class AQtimeTestAdapter : ITestAdapter
     {

@@ -92,7 +92,7 @@ namespace AQtime.VSI.Tests
         /// <summary>
         /// Gets the filter name.
         /// </summary>
-        /// <returns>The name that appears int the Open File dialog box filter.</returns>
+        /// <returns>The name that appears in the Open File dialog box filter.</returns>
         public override string FilterName
         {
             get
@@ -104,7 +104,7 @@ namespace AQtime.VSI.Tests
         /// <summary>
         /// Loads the test element into the editor.
         /// </summary>
-        /// <param name="testElement">Test element to load into the editor.</param>
+        /// <param name="test">Test element to load into the editor.</param>
         protected override void LoadTest(ITestElement test)
         {
             // IsLoading stays set for the whole load, including the change events raised by
@@ -345,7 +345,7 @@ namespace AQtime.VSI.Tests
                 for (int i = level; i < dirFrom.Length; i++)
                     path2 += "..\\";
 
-                // Build pass to the file
+                // Build path to the file
                 for (int i = level; i < dirTo.Length; i++)
                     path2 += dirTo[i] + '\\';
 

@@ -9,7 +9,7 @@ namespace AQtime.VSI.Tests
     using Microsoft.VisualStudio.TestTools.Exceptions;
 
     /// <summary>
-    /// This structure must be public to avoid linking errors while working with PersistenceElementName attribute applied to the private AQtimeTestAdapter field
+    /// This structure must be public to avoid linking errors while working with PersistenceElementName attribute applied to the private _profilerInfo field of ProfilerTestElement
     /// </summary>
     [Serializable]
     public struct ProfilerInfo
@@ -92,7 +92,7 @@ namespace AQtime.VSI.Tests
         #endregion Fields
 
         /// <summary>
-        /// Initializes a new instance of the AQtimeTestElement class.
+        /// Initializes a new instance of the ProfilerTestElement class.
         /// </summary>
         public ProfilerTestElement()
             : base("AQtime Test", "")
@@ -100,7 +100,7 @@ namespace AQtime.VSI.Tests
         }
 
         /// <summary>
-        /// Initializes a new instance of the AQtimeTestElement class from the existing test.
+        /// Initializes a new instance of the ProfilerTestElement class from the existing test.
         /// </summary>
         /// <param name="copy">An existing test element.</param>
         public ProfilerTestElement(ProfilerTestElement copy)

@@ -2,7 +2,7 @@ using System.Xml;
 
 namespace AQtime.VSI.Tests
 {
-    /// Derived adapters should anaylize profiler results
+    /// Derived adapters should analyze profiler results
     /// in case of failed results we also should write failed reasons
     class PlatformComplianceTestAdapter : AQtimeTestAdapter
     {

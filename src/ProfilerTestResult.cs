@@ -173,7 +173,7 @@ namespace AQtime.VSI.Tests
             }
 		}
 
-		//ElementName: kalled when saving in xml to generate the tag name
+		//ElementName: called when saving in xml to generate the tag name
 		public string ElementName
 		{
 			get
